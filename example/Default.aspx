@@ -15,7 +15,7 @@
       Pictures.Rows.Add(Path.GetFileName(FName), File.ReadAllBytes(FName));
     Grid.DataSource = Pictures;
     Grid.DataBind();
-    FirstPicture.ReadFromStream(new MemoryStream(File.ReadAllBytes(Files[0])));
+    FirstPicture.ReadFromStream(new MemoryStream((byte[])Pictures.Rows[0]["Picture"]));
   }
 </script>
 <html>

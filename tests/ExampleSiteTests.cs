@@ -31,7 +31,8 @@ public class ExampleSiteTests
     Serve.BeginErrorReadLine();
     try
     {
-      string PageUrl = "http://127.0.0.1:" + Port + "/Default.aspx";
+      string Base = "http://127.0.0.1:" + Port;
+      string PageUrl = Base + "/Default.aspx";
       string Page = null;
       for (int Try = 0; Page == null; Try++)
         try
@@ -51,7 +52,7 @@ public class ExampleSiteTests
       for (int Idx = 0; Idx < Sources.Count; Idx++)
       {
         WebClient Client = new WebClient();
-        string Url = "http://127.0.0.1:" + Port + Sources[Idx].Groups[1].Value;
+        string Url = Base + Sources[Idx].Groups[1].Value;
         Assert.Equal(File.ReadAllBytes(Files[Idx % Files.Length]), Client.DownloadData(Url));
         Assert.Equal("image", Client.ResponseHeaders["Content-Type"]);
         Assert.Contains("<table", Client.DownloadString(Url));
