@@ -58,6 +58,30 @@ public class ExampleSiteTests
         Assert.Contains("<table", Client.DownloadString(Url));
       }
       Assert.Contains("<table", new WebClient().DownloadString(PageUrl + "?ShowImageOnly=x"));
+      int Failures = 0;
+      Thread[] Users = new Thread[16];
+      ServicePointManager.DefaultConnectionLimit = Users.Length;
+      for (int Idx = 0; Idx < Users.Length; Idx++)
+      {
+        Users[Idx] = new Thread(() =>
+        {
+          for (int Count = 0; Count < 40; Count++)
+            try
+            {
+              WebClient Client = new WebClient();
+              foreach (Match Source in Regex.Matches(Client.DownloadString(PageUrl), "src=\"([^\"]+)\""))
+                Client.DownloadData(Base + Source.Groups[1].Value);
+            }
+            catch (WebException)
+            {
+              Interlocked.Increment(ref Failures);
+            }
+        });
+        Users[Idx].Start();
+      }
+      foreach (Thread User in Users)
+        User.Join();
+      Assert.Equal(0, Failures);
     }
     finally
     {

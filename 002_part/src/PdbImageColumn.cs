@@ -74,6 +74,8 @@ public class TDBImageColumn: DataGridColumn
          {
             MemoryStream DataStream;
             byte[] bitmap = (FieldDescriptor.GetValue(DataItem) as byte[]);
+            if (bitmap == null)
+               return;
             DataStream = new MemoryStream(bitmap);
             Image.ReadFromStream(DataStream);
             TObjectHelper.Free(DataStream);

@@ -4,6 +4,7 @@ namespace StreamImage {
   using System.IO;
   using System.Web;
   using System.Collections;
+  using System.Runtime.CompilerServices;
   using System.ComponentModel;
   using System.Security.Cryptography;
   using System.Web.UI;
@@ -36,6 +37,7 @@ namespace StreamImage {
     private ArrayList FRequestsArray;
     private int FRequestCounterLast;
     private static readonly RandomNumberGenerator FRandom = new RNGCryptoServiceProvider();
+    private static readonly TimeSpan FRequestLifetime = TimeSpan.FromMinutes(5);
     
     private int NewRequestID()
     {
@@ -59,6 +61,7 @@ namespace StreamImage {
       return ID;
     }
     
+    [MethodImpl(MethodImplOptions.Synchronized)]
     protected internal string RegisterRequest(MemoryStream InStream, HttpRequest HttpReq)
     {
       string Result = null;
@@ -69,6 +72,9 @@ namespace StreamImage {
       Request.RequestStream = new MemoryStream();
       InStream.WriteTo(Request.RequestStream);
       Request.RequestID = NewRequestID();
+      Request.RequestTime = DateTime.UtcNow;
+      while ((FRequestsArray.Count > 0) && ((FRequestsArray[0] as TStreamImageRequest).RequestTime + FRequestLifetime < Request.RequestTime))
+        FRequestsArray.RemoveAt(0);
       FRequestsArray.Add(Request);
       Url = HttpReq.Url.LocalPath + "?" + Unit._imageRenderQuery + "=" + Request.RequestID.ToString();
       ++FRequestCounterLast;
@@ -76,6 +82,7 @@ namespace StreamImage {
       return Result;
     }
     
+    [MethodImpl(MethodImplOptions.Synchronized)]
     protected internal void RenderEvent(HttpContext Context)
     {
       TStreamImageRequest CurRequest = null;
@@ -132,6 +139,7 @@ namespace StreamImage {
   {
     public MemoryStream RequestStream;
     public int RequestID;
+    public DateTime RequestTime;
     
     public void Free()
     {
