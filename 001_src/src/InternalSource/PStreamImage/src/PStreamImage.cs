@@ -71,10 +71,10 @@ namespace StreamImage {
       Request = new TStreamImageRequest();
       Request.RequestStream = new MemoryStream();
       InStream.WriteTo(Request.RequestStream);
-      Request.RequestID = NewRequestID();
       Request.RequestTime = DateTime.UtcNow;
       while ((FRequestsArray.Count > 0) && ((FRequestsArray[0] as TStreamImageRequest).RequestTime + FRequestLifetime < Request.RequestTime))
         FRequestsArray.RemoveAt(0);
+      Request.RequestID = NewRequestID();
       FRequestsArray.Add(Request);
       Url = HttpReq.Url.LocalPath + "?" + Unit._imageRenderQuery + "=" + Request.RequestID.ToString();
       ++FRequestCounterLast;
