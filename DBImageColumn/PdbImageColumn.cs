@@ -47,12 +47,9 @@ public class TDBImageColumn: DataGridColumn
       {
          Result = TypeDescriptor.GetProperties(DataItem).Find(FDataField, true);
       } 
-      catch (Exception _E1) 
+      catch (Exception) 
       {
-         Object e = _E1 is RuntimeWrappedException ? ((RuntimeWrappedException) _E1).WrappedException : _E1;
-         {
-            Result = null;
-         }
+         Result = null;
       }
       return Result;
    }
@@ -64,7 +61,7 @@ public class TDBImageColumn: DataGridColumn
       TStreamImage Image = sender as TStreamImage;
       if (!Image.StreamAssigned) 
       {
-         DataItem = (((Control)((Control)sender).NamingContainer as DataGridItem)).DataItem;
+         DataItem = (Image.NamingContainer as DataGridItem).DataItem;
          PropertyDescriptor FieldDescriptor = FindFieldDescriptor(DataItem);
          if (FieldDescriptor == null)
          {
