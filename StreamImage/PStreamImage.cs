@@ -87,7 +87,6 @@ namespace StreamImage {
     {
       TStreamImageRequest CurRequest = null;
       int RequestID = 0;
-      int Idx = 0;
       
       try
       {
@@ -97,17 +96,12 @@ namespace StreamImage {
       {
         RequestID = -1;
       }
-      CurRequest = null;
-      int _for = (FRequestsArray.Count - 1);
-      Idx = 0;
-      if (Idx <= _for)
-        do
-          if ((FRequestsArray[Idx] as TStreamImageRequest).RequestID == RequestID)
-          {
-            CurRequest = (FRequestsArray[Idx] as TStreamImageRequest);
-            break;
-          }
-        while (Idx++ != _for);
+      for (int Idx = 0; Idx < FRequestsArray.Count; Idx++)
+        if ((FRequestsArray[Idx] as TStreamImageRequest).RequestID == RequestID)
+        {
+          CurRequest = (FRequestsArray[Idx] as TStreamImageRequest);
+          break;
+        }
       if (CurRequest != null)
       {
         Context.Response.ContentType = "image";
