@@ -66,7 +66,6 @@ namespace StreamImage {
     {
       string Result = null;
       TStreamImageRequest Request = null;
-      string Url = null;
       
       Request = new TStreamImageRequest();
       Request.RequestStream = new MemoryStream();
@@ -76,9 +75,8 @@ namespace StreamImage {
         FRequestsArray.RemoveAt(0);
       Request.RequestID = NewRequestID();
       FRequestsArray.Add(Request);
-      Url = HttpReq.Url.LocalPath + "?" + Unit._imageRenderQuery + "=" + Request.RequestID.ToString();
+      Result = HttpReq.Url.LocalPath + "?" + Unit._imageRenderQuery + "=" + Request.RequestID.ToString();
       ++FRequestCounterLast;
-      Result = Url;
       return Result;
     }
     
