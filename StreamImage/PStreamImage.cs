@@ -41,7 +41,7 @@ namespace StreamImage {
     
     private int NewRequestID()
     {
-      byte[] Bytes = new byte[4];
+      byte[] Bytes = new byte[sizeof(int)];
       int ID;
       bool InUse;
       
